@@ -1,12 +1,16 @@
 using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using WinForms = System.Windows.Forms;
 
 namespace uMark_Video
@@ -191,7 +195,7 @@ namespace uMark_Video
             ShowWatermark(wm);
         }
 
-        private void btnStart_Click(object sender, RoutedEventArgs e)
+        private async void btnStart_Click(object sender, RoutedEventArgs e)
         {
             Watermark wm = MakeWatermark();
             if (lstVideos.Items.Count == 0)
@@ -214,6 +218,101 @@ namespace uMark_Video
             options.Owner = this;
             if (options.ShowDialog() != true)
                 return;
+
+            // The picture is made here, as WPF needs the UI thread; each ffmpeg run goes off it.
+            string picture = wm.Type == Watermark.WatermarkType.Text ? DrawText(wm) : wm.WatermarkImage;
+            List<string> videos = lstVideos.Items.Cast<string>().ToList();
+            string sharedFolder = Common.SharedFolder(videos);
+            int total = videos.Count * Common.NumberOfCopies, written = 0, failed = 0;
+            btnStart.IsEnabled = false;
+            foreach (string video in videos)
+            {
+                for (int copy = 1; copy <= Common.NumberOfCopies; copy++)
+                {
+                    txtStatus.Text = string.Format("Watermarking {0} of {1}: {2}", written + failed + 1, total, video);
+                    string filter = OverlayFilter(wm, copy);
+                    int n = copy;
+                    if (await Task.Run(() => Common.WatermarkVideo(video, n, sharedFolder, picture, filter)))
+                        written++;
+                    else
+                        failed++;
+                }
+            }
+            btnStart.IsEnabled = true;
+            txtStatus.Text = "";
+            MessageBox.Show(string.Format("{0} files written, {1} failed.", written, failed) + (failed > 0 ? "\nThe errors are in the log in " + Common.AppDataFolder : ""),
+                "uMark", MessageBoxButton.OK, failed > 0 ? MessageBoxImage.Exclamation : MessageBoxImage.Information);
+        }
+
+        /// <summary>
+        /// Draws the watermark text once, with a shadow 2 px lower and to the right when set, into
+        /// a PNG file in the temp folder.
+        /// </summary>
+        private static string DrawText(Watermark wm)
+        {
+            Typeface typeface = new Typeface(new FontFamily(wm.FontName), wm.Italic ? FontStyles.Italic : FontStyles.Normal,
+                wm.Bold ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
+            FormattedText text = new FormattedText(wm.WatermarkText, CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
+                typeface, wm.FontSize, new SolidColorBrush(wm.ShadowColor), 1.0);
+            if (wm.Underline)
+                text.SetTextDecorations(TextDecorations.Underline);
+
+            DrawingVisual visual = new DrawingVisual();
+            using (DrawingContext dc = visual.RenderOpen())
+            {
+                if (wm.Shadow)
+                    dc.DrawText(text, new Point(2, 2));
+                text.SetForegroundBrush(new SolidColorBrush(wm.TextColor));
+                dc.DrawText(text, new Point(0, 0));
+            }
+            RenderTargetBitmap bitmap = new RenderTargetBitmap((int)Math.Ceiling(text.WidthIncludingTrailingWhitespace) + 2,
+                (int)Math.Ceiling(text.Height) + 2, 96, 96, PixelFormats.Pbgra32);
+            bitmap.Render(visual);
+            PngBitmapEncoder encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            string file = Path.GetTempPath() + "uMark-watermark.png";
+            using (FileStream stream = File.Create(file))
+                encoder.Save(stream);
+            return file;
+        }
+
+        /// <summary>
+        /// The ffmpeg filter graph: the video, first scaled to OutputWidth unless that is -1, with
+        /// the picture overlaid (100 - Transparency) per cent opaque at the watermark's position.
+        /// W and H are the frame's size, w and h the picture's, t the time in seconds.
+        /// </summary>
+        private static string OverlayFilter(Watermark wm, int copy)
+        {
+            string[] lefts = { "10", "(W-w)/2", "W-w-10" };
+            string[] tops = { "10", "(H-h)/2", "H-h-10" };
+            string x = lefts[(int)wm.Placement % 3];
+            string y = tops[(int)wm.Placement / 3];
+            if (wm.Position == Watermark.WatermarkPosition.Custom)
+            {
+                x = wm.CustomLeft.ToString();
+                y = wm.CustomTop.ToString();
+            }
+            else if (wm.Position == Watermark.WatermarkPosition.Random)
+            {
+                // a pseudo-random place for each interval, from a hash of the interval and the copy
+                string interval = "floor(t/" + wm.RandomInterval + ")";
+                x = "(W-w)*abs(mod(sin(" + interval + "*12.9898+" + copy + "*78.233)*43758.5453,1))";
+                y = "(H-h)*abs(mod(sin(" + interval + "*39.3468+" + copy + "*11.135)*43758.5453,1))";
+            }
+
+            // scrolling runs across the whole frame and starts again
+            string distance = "mod(t*" + wm.ScrollSpeed + ",";
+            if (wm.Scroll == Watermark.ScrollDirection.LeftToRight)
+                x = distance + "W+w)-w";
+            else if (wm.Scroll == Watermark.ScrollDirection.RightToLeft)
+                x = "W-" + distance + "W+w)";
+            else if (wm.Scroll == Watermark.ScrollDirection.TopToBottom)
+                y = distance + "H+h)-h";
+            else if (wm.Scroll == Watermark.ScrollDirection.BottomToTop)
+                y = "H-" + distance + "H+h)";
+
+            return string.Format(CultureInfo.InvariantCulture, "[1:v]format=rgba,colorchannelmixer=aa={0}[wm];[0:v]{1}[v];[v][wm]overlay=x='{2}':y='{3}'",
+                (100 - wm.Transparency) / 100.0, Common.OutputWidth == -1 ? "null" : "scale=" + Common.OutputWidth + ":-2", x, y);
         }
     }
 }

@@ -65,9 +65,8 @@ namespace uMark_Video
         {
             using (RegistryKey k = root.OpenSubKey(key))
             {
-                if (k == null || k.GetValue(name) == null)
-                    return "";
-                return k.GetValue(name).ToString();
+                object value = k == null ? null : k.GetValue(name);
+                return value == null ? "" : value.ToString();
             }
         }
 

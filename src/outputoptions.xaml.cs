@@ -95,9 +95,9 @@ namespace uMark_Video
 
         private void btnStart_Click(object sender, RoutedEventArgs e)
         {
-            // An empty path is accepted only when saving to the original folders. In that case the
-            // path is replaced by the OriginalFolder key below.
-            if (string.IsNullOrEmpty(txtOutputPath.Text))
+            // An empty or blank path is accepted only when saving to the original folders. In that
+            // case the path is replaced by the OriginalFolder key below.
+            if (string.IsNullOrWhiteSpace(txtOutputPath.Text))
             {
                 
 
@@ -170,7 +170,7 @@ namespace uMark_Video
             Common.PreserveFolderStructure = chkPreserveDirectoryStructure.IsChecked.Value;
             if (chkAddSuffix.IsChecked.Value)
             {
-                if (string.IsNullOrEmpty(txtSuffix.Text))
+                if (string.IsNullOrWhiteSpace(txtSuffix.Text))
                 {
                     MessageBox.Show("Please provide a suffix", "uMark", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;
@@ -196,9 +196,10 @@ namespace uMark_Video
                 if (string.IsNullOrEmpty(txtVBitrate.Text) == false)
                 {
                     // The textboxes accept only digits while typing, but pasted text bypasses
-                    // PreviewTextInput. A very long number can also overflow int.Parse, for
-                    // example "99999999999".
-                    Common.VBitrate = int.Parse(txtVBitrate.Text);
+                    // PreviewTextInput, and a very long number such as "99999999999" overflows,
+                    // so ParseNumber stops the start on either.
+                    if (ParseNumber(txtVBitrate, out Common.VBitrate) == false)
+                        return;
                 }
             }
 
@@ -207,7 +208,8 @@ namespace uMark_Video
             {
                 if (string.IsNullOrEmpty(txtABitrate.Text) == false)
                 {
-                    Common.ABitrate = int.Parse(txtABitrate.Text);
+                    if (ParseNumber(txtABitrate, out Common.ABitrate) == false)
+                        return;
                 }
             }
 
@@ -219,7 +221,8 @@ namespace uMark_Video
                     // A fixed output size overrides any video bitrate set above. The bitrate is
                     // then derived from the size, as lblAutoVBitInfo tells the user.
                     Common.VBitrate = -1;
-                    Common.OutputSize = int.Parse(txtOutputSize.Text);
+                    if (ParseNumber(txtOutputSize, out Common.OutputSize) == false)
+                        return;
                 }
             }
 
@@ -228,7 +231,8 @@ namespace uMark_Video
             {
                 if (string.IsNullOrEmpty(txtOutputWidth.Text) == false)
                 {
-                    Common.OutputWidth = int.Parse(txtOutputWidth.Text);
+                    if (ParseNumber(txtOutputWidth, out Common.OutputWidth) == false)
+                        return;
                 }
             }
             // An empty copies field falls back to 1. "0" is passed through unchanged.
@@ -238,7 +242,8 @@ namespace uMark_Video
             }
             else
             {
-                Common.NumberOfCopies = Convert.ToInt32(txtNumberOfCopies.Text);
+                if (ParseNumber(txtNumberOfCopies, out Common.NumberOfCopies) == false)
+                    return;
             }
 
 
@@ -405,10 +410,19 @@ namespace uMark_Video
         private void NumberValidationTextBox(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
             // The regex rejects any typed text containing a non-digit. Minus signs and decimals
-            // cannot be entered, so typed values are never negative, but pasted text is not
-            // checked.
+            // cannot be entered, so typed values are never negative. Pasted text is checked
+            // only by ParseNumber when Start is clicked.
             Regex regex = new Regex("[^0-9]+");
             e.Handled = regex.IsMatch(e.Text);
+        }
+
+        private bool ParseNumber(TextBox box, out int value)
+        {
+            if (int.TryParse(box.Text, out value))
+                return true;
+
+            MessageBox.Show("Please enter a valid number", "uMark", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            return false;
         }
 
         private bool ParseTrueFalse(string s)

@@ -104,12 +104,21 @@ namespace uMark_Video
 
         private Watermark MakeWatermark()
         {
+            // An emptied or pasted number field stops the save or start with a message.
+            int fontSize, customTop, customLeft, randomInterval, scrollSpeed;
+            if (OutputOptions.ParseNumber(txtFontSize, out fontSize) == false
+                || OutputOptions.ParseNumber(txtCustomTop, out customTop) == false
+                || OutputOptions.ParseNumber(txtCustomLeft, out customLeft) == false
+                || OutputOptions.ParseNumber(txtRandomInterval, out randomInterval) == false
+                || OutputOptions.ParseNumber(txtScrollSpeed, out scrollSpeed) == false)
+                return null;
+
             Watermark wm = new Watermark();
             wm.Type = (Watermark.WatermarkType)cmbType.SelectedItem;
             wm.WatermarkText = txtText.Text;
             wm.WatermarkImage = txtImage.Text.Trim();
             wm.FontName = cmbFont.Text;
-            wm.FontSize = int.Parse(txtFontSize.Text);
+            wm.FontSize = fontSize;
             wm.Bold = chkBold.IsChecked.Value;
             wm.Italic = chkItalic.IsChecked.Value;
             wm.Underline = chkUnderline.IsChecked.Value;
@@ -118,12 +127,12 @@ namespace uMark_Video
             wm.ShadowColor = ((SolidColorBrush)btnShadowColor.Background).Color;
             wm.Position = (Watermark.WatermarkPosition)cmbPosition.SelectedItem;
             wm.Placement = (Watermark.PredefinedPosition)cmbPlacement.SelectedItem;
-            wm.CustomTop = int.Parse(txtCustomTop.Text);
-            wm.CustomLeft = int.Parse(txtCustomLeft.Text);
+            wm.CustomTop = customTop;
+            wm.CustomLeft = customLeft;
             wm.Transparency = (int)sldTransparency.Value;
-            wm.RandomInterval = int.Parse(txtRandomInterval.Text);
+            wm.RandomInterval = randomInterval;
             wm.Scroll = (Watermark.ScrollDirection)cmbScroll.SelectedItem;
-            wm.ScrollSpeed = int.Parse(txtScrollSpeed.Text);
+            wm.ScrollSpeed = scrollSpeed;
             return wm;
         }
 
@@ -158,6 +167,8 @@ namespace uMark_Video
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             Watermark wm = MakeWatermark();
+            if (wm == null)
+                return;
             SaveWatermark save = new SaveWatermark();
             save.Owner = this;
             if (save.ShowDialog() != true)
@@ -198,6 +209,8 @@ namespace uMark_Video
         private async void btnStart_Click(object sender, RoutedEventArgs e)
         {
             Watermark wm = MakeWatermark();
+            if (wm == null)
+                return;
             if (lstVideos.Items.Count == 0)
             {
                 MessageBox.Show("Please add the videos to watermark", "uMark", MessageBoxButton.OK, MessageBoxImage.Exclamation);

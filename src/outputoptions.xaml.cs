@@ -416,7 +416,7 @@ namespace uMark_Video
             e.Handled = regex.IsMatch(e.Text);
         }
 
-        private bool ParseNumber(TextBox box, out int value)
+        internal static bool ParseNumber(TextBox box, out int value)
         {
             if (int.TryParse(box.Text, out value))
                 return true;

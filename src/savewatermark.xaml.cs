@@ -20,7 +20,7 @@ namespace uMark_Video
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
             SettingsName = txtName.Text.Trim();
-            string file = (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\uMark-Video\\Settings\\") + SettingsName + ".settings";
+            string file = Common.AppDataFolder + "\\Settings\\" + SettingsName + ".settings";
             // An existing file needs confirmation. Answering No keeps the dialog open, so the user
             // can choose another name.
             if (System.IO.File.Exists(file))

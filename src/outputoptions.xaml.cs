@@ -259,18 +259,14 @@ namespace uMark_Video
                     file.WriteLine("OutputPath" + "|" + Common.OutputPath);
                     file.WriteLine("PreserveFolderStructure" + "|" + Common.PreserveFolderStructure.ToString());
                     file.WriteLine("Overwrite" + "|" + Common.Overwrite.ToString());
-                    file.WriteLine("Suffix" + "|" + Common.Suffix.ToString());
-                    file.WriteLine("OutputFormat" + "|" + Common.OutputFormat.ToString());
+                    file.WriteLine("Suffix" + "|" + Common.Suffix);
+                    file.WriteLine("OutputFormat" + "|" + Common.OutputFormat);
                     file.WriteLine("RemoveAudio" + "|" + Common.RemoveAudio.ToString());
                     file.WriteLine("VBitrate" + "|" + Common.VBitrate.ToString());
                     file.WriteLine("ABitrate" + "|" + Common.ABitrate.ToString());
                     file.WriteLine("OutputSize" + "|" + Common.OutputSize.ToString());
                     file.WriteLine("OutputWidth" + "|" + Common.OutputWidth.ToString());
                     file.WriteLine("NumberOfCopies" + "|" + Common.NumberOfCopies.ToString());
-
-                    // Close is redundant inside using, because Dispose also flushes and closes the
-                    // writer.
-                    file.Close();
                 }
             }
 

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using System;
 using System.Windows;
-using WinForms = System.Windows.Forms; // Add an alias for convenience
 
 namespace uMark_Video
 {
